@@ -72,21 +72,21 @@ namespace NormalMapPlus
                             // fully opaque.
                             normal.W = 1.0f;
 			    DstArgs.Surface[x,y] = (ColorBgra)normal;
-			    // Stopping here skips loading column x + 1, which on the surface's rightmost
-			    // column would lie outside it.
+			    // Stopping here slides no further. On the step before, the new right column was held
+			    // at the last one, which so stands in for its own right neighbour.
 			    if (x == rect.Right - 1)
 				break;
 			    // The window slides one column right: the middle column becomes the left one, and
 			    // the right one becomes the middle.
 			    A = B;
 			    B = C;
-			    C = (Float4)SrcArgs.Surface[x + 1, y];
+			    C = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y];
 			    D = E;
 			    E = F;
 			    F = C;
 			    G = H;
 			    H = I;
-			    I = (Float4)SrcArgs.Surface[x+1, y+1];
+			    I = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y+1];
 			}
 		    }
 		    else if (y == rect.Bottom - 1) {
@@ -114,10 +114,10 @@ namespace NormalMapPlus
 				break;
 			    A = B;
 			    B = C;
-			    C = (Float4)SrcArgs.Surface[x + 1, y-1];
+			    C = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y-1];
 			    D = E;
 			    E = F;
-			    F = (Float4)SrcArgs.Surface[x+1, y];
+			    F = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y];
 			    G = H;
 			    H = I;
 			    I = F;
@@ -148,13 +148,13 @@ namespace NormalMapPlus
 				break;
 			    A = B;
 			    B = C;
-			    C = (Float4)SrcArgs.Surface[x + 1, y-1];
+			    C = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y-1];
 			    D = E;
 			    E = F;
-			    F = (Float4)SrcArgs.Surface[x+1, y];
+			    F = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y];
 			    G = H;
 			    H = I;
-			    I = (Float4)SrcArgs.Surface[x+1, y+1];
+			    I = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y+1];
 			}
 		    }
 		}

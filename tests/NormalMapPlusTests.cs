@@ -8,6 +8,7 @@ namespace NormalMapPlus.Tests
     public class NormalMapPlusTests
     {
 	private static readonly ColorBgra Black = ColorBgra.FromBgra(0, 0, 0, 255);
+	private static readonly ColorBgra White = ColorBgra.FromBgra(255, 255, 255, 255);
 
 	// Renders the whole image in one call, as the host does for EffectFlags.Single.
 	private static Surface Render(Surface source, double? x = null, double? y = null, double? z = null)
@@ -70,12 +71,25 @@ namespace NormalMapPlus.Tests
 	[Fact]
 	public void BorderRowsStandInForTheirMissingNeighbours()
 	{
-	    Surface result = Render(Rows(3, 4, 1, ColorBgra.FromBgra(255, 255, 255, 255), Black));
+	    Surface result = Render(Rows(3, 4, 1, White, Black));
 	    for (int x = 0; x < 3; ++x)
 	    {
 		Assert.NotEqual(127, result[x, 0].G);
 		AssertFlat(result[x, 3]);
 	    }
+	}
+
+	[Fact]
+	public void WindowIsCentredOnEachPixel()
+	{
+	    Surface image = Rows(5, 5, 5, Black, Black);
+	    image[2, 2] = White;
+	    Surface result = Render(image);
+	    AssertFlat(result[2, 2]);
+	    Assert.NotEqual(127, result[1, 2].R);
+	    Assert.Equal(254, result[1, 2].R + result[3, 2].R);
+	    Assert.NotEqual(127, result[2, 1].G);
+	    Assert.Equal(254, result[2, 1].G + result[2, 3].G);
 	}
     }
 }
