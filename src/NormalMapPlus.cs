@@ -44,15 +44,15 @@ namespace NormalMapPlus
 		    // The top row has no row above, so the current row stands in for it and repeats A, B
 		    // and C as D, E and F.
 		    if (y == 0) {
-			A = (Float4)SrcArgs.Surface[0,y];
+			A = (Float4)SrcArgs.Surface[rect.Left,y];
 			B = A;
-			C = (Float4)SrcArgs.Surface[1,y];
+			C = (Float4)SrcArgs.Surface[rect.Left + 1,y];
 			D = A;
 			E = D;
 			F = C;
-			G = (Float4)SrcArgs.Surface[0,y+1];
+			G = (Float4)SrcArgs.Surface[rect.Left,y+1];
 			H = G;
-			I = (Float4)SrcArgs.Surface[1,y+1];
+			I = (Float4)SrcArgs.Surface[rect.Left + 1,y+1];
 			for (int x = rect.Left; x < rect.Right; ++x)
 			{
 			    Float4 Dx = A + 2*D + G - C - 2*F - I;
@@ -89,13 +89,13 @@ namespace NormalMapPlus
 			    I = (Float4)SrcArgs.Surface[Math.Min(x + 2, rect.Right - 1), y+1];
 			}
 		    }
-		    else if (y == rect.Bottom - 1) {
-			A = (Float4)SrcArgs.Surface[0,y-1];
+		    else if (y == SrcArgs.Bounds.Bottom - 1) {
+			A = (Float4)SrcArgs.Surface[rect.Left,y-1];
 			B = A;
-			C = (Float4)SrcArgs.Surface[1,y-1];
-			D = (Float4)SrcArgs.Surface[0,y];
+			C = (Float4)SrcArgs.Surface[rect.Left + 1,y-1];
+			D = (Float4)SrcArgs.Surface[rect.Left,y];
 			E = D;
-			F = (Float4)SrcArgs.Surface[1,y];
+			F = (Float4)SrcArgs.Surface[rect.Left + 1,y];
 			G = D;
 			H = G;
 			I = F;
@@ -124,15 +124,15 @@ namespace NormalMapPlus
 			}
 		    }
 		    else {
-			A = (Float4)SrcArgs.Surface[0,y-1];
+			A = (Float4)SrcArgs.Surface[rect.Left,y-1];
 			B = A;
-			C = (Float4)SrcArgs.Surface[1,y-1];
-			D = (Float4)SrcArgs.Surface[0,y];
+			C = (Float4)SrcArgs.Surface[rect.Left + 1,y-1];
+			D = (Float4)SrcArgs.Surface[rect.Left,y];
 			E = D;
-			F = (Float4)SrcArgs.Surface[1,y];
-			G = (Float4)SrcArgs.Surface[0,y+1];
+			F = (Float4)SrcArgs.Surface[rect.Left + 1,y];
+			G = (Float4)SrcArgs.Surface[rect.Left,y+1];
 			H = G;
-			I = (Float4)SrcArgs.Surface[1,y+1];
+			I = (Float4)SrcArgs.Surface[rect.Left + 1,y+1];
 			for (int x = rect.Left; x < rect.Right; ++x)
 			{
 			    Float4 Dx = A + 2*D + G - C - 2*F - I;

@@ -10,8 +10,8 @@ namespace NormalMapPlus.Tests
 	private static readonly ColorBgra Black = ColorBgra.FromBgra(0, 0, 0, 255);
 	private static readonly ColorBgra White = ColorBgra.FromBgra(255, 255, 255, 255);
 
-	// Renders the whole image in one call, as the host does for EffectFlags.Single.
-	private static Surface Render(Surface source, double? x = null, double? y = null, double? z = null)
+	// Renders the whole image in one call, as the host does for EffectFlags.Single, or the rects given.
+	private static Surface Render(Surface source, double? x = null, double? y = null, double? z = null, Rectangle[] rects = null)
 	{
 	    NormalMapPlus effect = new NormalMapPlus();
 	    PropertyBasedEffectConfigToken token = effect.CreateDefaultToken();
@@ -24,7 +24,8 @@ namespace NormalMapPlus.Tests
 	    RenderArgs srcArgs = new RenderArgs(source);
 	    RenderArgs dstArgs = new RenderArgs(new Surface(source.Width, source.Height));
 	    effect.EnvironmentParameters = new EffectEnvironmentParameters(srcArgs.Bounds);
-	    effect.Render(token, dstArgs, srcArgs, new Rectangle[] { srcArgs.Bounds }, 0, 1);
+	    rects = rects ?? new Rectangle[] { srcArgs.Bounds };
+	    effect.Render(token, dstArgs, srcArgs, rects, 0, rects.Length);
 	    return dstArgs.Surface;
 	}
 
@@ -90,6 +91,30 @@ namespace NormalMapPlus.Tests
 	    Assert.Equal(254, result[1, 2].R + result[3, 2].R);
 	    Assert.NotEqual(127, result[2, 1].G);
 	    Assert.Equal(254, result[2, 1].G + result[2, 3].G);
+	}
+
+	[Fact]
+	public void RectsReadTheirOwnColumnsAndTheImageRows()
+	{
+	    // Columns 0 and 1 are black and the rest white: every row slides onto the edge at column 1.
+	    Surface columns = Rows(5, 3, 3, White, White);
+	    for (int y = 0; y < 3; ++y)
+		columns[0, y] = columns[1, y] = Black;
+	    Surface whole = Render(columns);
+	    Surface right = Render(columns, rects: new Rectangle[] { new Rectangle(2, 0, 3, 3) });
+	    for (int y = 0; y < 3; ++y)
+	    {
+		Assert.NotEqual(127, whole[1, y].R);
+		for (int x = 2; x < 5; ++x)
+		    AssertFlat(right[x, y]);
+	    }
+	    // The host may split the image into strips; their rows still see the rows beyond them.
+	    Surface image = Rows(3, 4, 2, White, Black);
+	    Surface one = Render(image);
+	    Surface strips = Render(image, rects: new Rectangle[] { new Rectangle(0, 0, 3, 2), new Rectangle(0, 2, 3, 2) });
+	    for (int y = 0; y < 4; ++y)
+		for (int x = 0; x < 3; ++x)
+		    Assert.Equal(one[x, y], strips[x, y]);
 	}
     }
 }
